@@ -109,5 +109,163 @@ namespace IvoryModel.Tests
             MonoBehaviour.RunFrame(0.02f);
             Assert.False(rosto.emoting);
         }
+        // The art is a blank placeholder: before the model's first frame, this gives it what the
+        // art holds (the face's blend shapes, the potion and gem materials, and the ear bones).
+        static (PlayerControllerB player, SkinnedMeshRenderer face, Material potion, Material gem, Transform[] earTips) Ivory()
+        {
+            Load();
+            MRIVORY body = Assert.IsType<MRIVORY>(Wear("Ivory"));
+            var mesh = new Mesh();
+            foreach (string shape in new[] { "exp_Piscar.L", "exp_Piscar.R", "exp_Falando", "exp_Surpresa", "exp_Sorriso", "exp_Fechados" })
+                mesh.AddBlendShapeFrame(shape, 100f, null, null, null);
+            var face = new GameObject("Body").AddComponent<SkinnedMeshRenderer>();
+            face.transform.SetParent(body.replacementModel.transform);
+            face.sharedMesh = mesh;
+            face.materials = new[] { new Material { name = "ICG_Acess_Pocao" }, new Material { name = "ICG_Vidro_Gema" } };
+            var earTips = new Transform[2];
+            for (int side = 0; side < 2; side++)
+            {
+                float outward = side == 0 ? -1f : 1f;
+                Transform ear = new GameObject("Ear." + "LR"[side] + "1").transform;
+                ear.SetParent(face.transform);
+                ear.localPosition = new Vector3(0.08f * outward, 1.6f, 0f);
+                earTips[side] = new GameObject("Ear." + "LR"[side] + "2").transform;
+                earTips[side].SetParent(ear);
+                earTips[side].localPosition = new Vector3(0.05f * outward, 0.1f, 0f);
+            }
+            return (body.controller, face, face.materials[0], face.materials[1], earTips);
+        }
+
+        static float Weight(SkinnedMeshRenderer face, string shape) => face.GetBlendShapeWeight(face.sharedMesh.GetBlendShapeIndex(shape));
+
+        static float Droop(Transform earTip) => Quaternion.Angle(Quaternion.identity, earTip.parent.localRotation);
+
+        [Fact]
+        public void Blink_BothEyesCloseWithinFiveSecondsAndOpenAgain_NeverWhenOff()
+        {
+            var ivory = Ivory();
+            for (int frame = 0; frame < 520 && Weight(ivory.face, "exp_Piscar.L") < 100f; frame++) MonoBehaviour.RunFrame(0.01f);
+            Assert.Equal(100f, Weight(ivory.face, "exp_Piscar.L"));
+            Assert.Equal(100f, Weight(ivory.face, "exp_Piscar.R"));
+            Run(0.2f);
+            Assert.Equal(0f, Weight(ivory.face, "exp_Piscar.L"));
+
+            var off = Ivory();
+            Plugin.blink.Value = false;
+            for (int frame = 0; frame < 300; frame++)
+            {
+                MonoBehaviour.RunFrame(0.02f);
+                Assert.Equal(0f, Weight(off.face, "exp_Piscar.R"));
+            }
+        }
+
+        [Fact]
+        public void Talk_TheMouthFollowsTheLocalVoiceFromTheModule_AndARemotePlayersOwn()
+        {
+            var local = Ivory();
+            var voice = new VoicePlayerState("Ivory") { IsSpeaking = true, Amplitude = 0.05f };
+            var comms = new DissonanceComms { LocalPlayerName = "Ivory" };
+            comms.Players.Add(voice);
+            new GameObject("StartOfRound").AddComponent<StartOfRound>().voiceChatModule = comms;
+            new GameObject("GameNetworkManager").AddComponent<GameNetworkManager>().localPlayerController = local.player;
+            Run(0.2f);
+            Assert.Equal(40f, Weight(local.face, "exp_Falando"), 3);
+            voice.Amplitude = 0.5f;
+            Run(0.2f);
+            Assert.Equal(100f, Weight(local.face, "exp_Falando"));
+            voice.IsSpeaking = false;
+            Run(0.2f);
+            Assert.Equal(0f, Weight(local.face, "exp_Falando"));
+
+            var remote = Ivory();
+            remote.player.voicePlayerState = new VoicePlayerState("Zen") { IsSpeaking = true, Amplitude = 0.05f };
+            Run(0.2f);
+            Assert.Equal(40f, Weight(remote.face, "exp_Falando"), 3);
+            Plugin.talkWithVoice.Value = false;
+            Run(0.2f);
+            Assert.Equal(0f, Weight(remote.face, "exp_Falando"));
+        }
+
+        [Fact]
+        public void Surprise_AHitRaisesItForTwoSeconds_OverTheMouth()
+        {
+            var ivory = Ivory();
+            ivory.player.voicePlayerState = new VoicePlayerState("Zen") { IsSpeaking = true, Amplitude = 0.05f };
+            Run(0.2f);
+            ivory.player.DamagePlayer(10);
+            MonoBehaviour.RunFrame(0.02f);
+            Assert.Equal(12f, Weight(ivory.face, "exp_Surpresa"), 3);
+            Assert.Equal(28f, Weight(ivory.face, "exp_Falando"), 3);
+            Run(1.8f);
+            Assert.Equal(100f, Weight(ivory.face, "exp_Surpresa"));
+            Assert.Equal(0f, Weight(ivory.face, "exp_Falando"));
+            Run(0.5f);
+            Assert.Equal(0f, Weight(ivory.face, "exp_Surpresa"));
+            Assert.Equal(40f, Weight(ivory.face, "exp_Falando"), 3);
+        }
+
+        [Fact]
+        public void Smile_WhileEmoting()
+        {
+            var ivory = Ivory();
+            ivory.player.performingEmote = true;
+            Run(0.3f);
+            Assert.Equal(100f, Weight(ivory.face, "exp_Sorriso"));
+            ivory.player.performingEmote = false;
+            Run(0.3f);
+            Assert.Equal(0f, Weight(ivory.face, "exp_Sorriso"));
+        }
+
+        [Fact]
+        public void Dead_EyesClosed_NoBlinkTalkOrSurprise_NoPotionGlow_EarsDown()
+        {
+            var ivory = Ivory();
+            ivory.player.voicePlayerState = new VoicePlayerState("Zen") { IsSpeaking = true, Amplitude = 0.5f };
+            ivory.player.isInsideFactory = true;
+            MonoBehaviour.RunFrame(0.02f);
+            ivory.player.DamagePlayer(100);
+            Run(0.3f);
+            Assert.Equal(100f, Weight(ivory.face, "exp_Fechados"));
+            for (int frame = 0; frame < 300; frame++)
+            {
+                MonoBehaviour.RunFrame(0.02f);
+                foreach (string shape in new[] { "exp_Piscar.L", "exp_Piscar.R", "exp_Falando", "exp_Surpresa" })
+                    Assert.Equal(0f, Weight(ivory.face, shape));
+            }
+            Assert.Equal(Color.white * 0f, ivory.potion.GetColor("_EmissiveColor"));
+            Assert.InRange(Droop(ivory.earTips[0]), 34.9f, 35.1f);
+        }
+
+        [Fact]
+        public void Ears_DroopAtTheThreshold_AndRiseAgain()
+        {
+            var ivory = Ivory();
+            ivory.player.DamagePlayer(69);
+            Run(1f);
+            Assert.Equal(0f, Droop(ivory.earTips[0]));
+            ivory.player.DamagePlayer(1);
+            Run(0.5f);
+            foreach (Transform tip in ivory.earTips)
+            {
+                Assert.InRange(Droop(tip), 34.9f, 35.1f);
+                Assert.True(tip.position.y < 1.69f);  // down from 1.7 at rest, not up
+            }
+            ivory.player.health = 100;
+            Run(1f);
+            Assert.InRange(Droop(ivory.earTips[1]), 0f, 35f * 2f * 0.02f + 0.1f);
+        }
+
+        [Fact]
+        public void Glow_ThePotionInsideTheFacilityOnly_TheGemAlways()
+        {
+            var ivory = Ivory();
+            ivory.player.isInsideFactory = true;
+            MonoBehaviour.RunFrame(0.02f);
+            Assert.Equal(Color.white * 1f, ivory.potion.GetColor("_EmissiveColor"));
+            Assert.Equal(Color.white * 0.35f, ivory.gem.GetColor("_EmissiveColor"));
+            ivory.player.isInsideFactory = false;
+            MonoBehaviour.RunFrame(0.02f);
+            Assert.Equal(Color.white * 0f, ivory.potion.GetColor("_EmissiveColor"));
+        }
     }
 }
