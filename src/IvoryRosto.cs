@@ -174,8 +174,8 @@ namespace IvoryModel
             }
 
             // --- fala: boca segue a amplitude da voz ---
-            bool mortePcs = pc != null && pc.isPlayerDead;
-            float falaAlvo = Plugin.talkWithVoice.Value && !mortePcs
+            bool morto = pc != null && pc.isPlayerDead;
+            float falaAlvo = Plugin.talkWithVoice.Value && !morto
                 ? Mathf.Clamp01(VoiceLevel(pc) * Plugin.voiceSensitivity.Value)
                 : 0f;
             // At 12 per second the mouth goes from shut to fully open in about 0.08 s. Surprise
@@ -183,13 +183,13 @@ namespace IvoryModel
             falando = Mathf.MoveTowards(falando, falaAlvo, dt * 12f);
 
             // surpresa: 2 s após o golpe
-            float surpr = Plugin.surpriseOnDamage.Value && !mortePcs && Time.time < startleUntil ? 1f : 0f;
+            float surpr = Plugin.surpriseOnDamage.Value && !morto && Time.time < startleUntil ? 1f : 0f;
             surpresa = Mathf.MoveTowards(surpresa, surpr, dt * 6f);
 
-            float sorr = Plugin.smileOnEmote.Value && emoting && !mortePcs ? 1f : 0f;
+            float sorr = Plugin.smileOnEmote.Value && emoting && !morto ? 1f : 0f;
             sorriso = Mathf.MoveTowards(sorriso, sorr, dt * 5f);
 
-            float olhosFechar = mortePcs ? 1f : 0f;
+            float olhosFechar = morto ? 1f : 0f;
             fechados = Mathf.MoveTowards(fechados, olhosFechar, dt * 4f);
 
             if (surpresa > 0.5f || fechados > 0.5f) fechar = 0f;   // pisca não briga com surpresa nem com morto
@@ -210,7 +210,7 @@ namespace IvoryModel
             }
 
             // --- orelhas abaixadas no low health (morto abaixa sempre) ---
-            bool baixa = pc != null && Plugin.earsDroop.Value && (mortePcs || pc.health <= Plugin.earsDroopHealth.Value);
+            bool baixa = pc != null && Plugin.earsDroop.Value && (morto || pc.health <= Plugin.earsDroopHealth.Value);
             orelhas = Mathf.MoveTowards(orelhas, baixa ? 1f : 0f, dt * 2f);
             // Skipped while fully raised, so the bones are not rewritten every frame at rest.
             if (orelhas > 0.001f)
@@ -220,7 +220,7 @@ namespace IvoryModel
 
             // --- glow do frasco (dentro / fora da instalação) e da gema, via _EmissiveColor ---
             float pot = pc!=null && pc.isInsideFactory ? Plugin.potionGlowInside.Value : Plugin.potionGlowOutside.Value;
-            if (mortePcs) pot = 0f;   // morto: sem brilho
+            if (morto) pot = 0f;   // morto: sem brilho
             // Materials are touched only when the value changes.
             if (!Mathf.Approximately(pot, lastPotion))
             {
