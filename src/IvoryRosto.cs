@@ -73,16 +73,16 @@ namespace IvoryModel
             Transform Achar(string nome) => Array.Find(all, x => x.name == nome);
             foreach (string lado in new[] { "L", "R" })
             {
-                Transform L1 = Achar("Ear." + lado + "1"), L2 = Achar("Ear." + lado + "2");
-                if (L1 == null || L2 == null || L1.parent == null) continue;
-                Transform corpo = L1.parent;
-                Vector3 dir = corpo.InverseTransformDirection(L2.position - L1.position).normalized;
-                Vector3 cima = corpo.InverseTransformDirection(-transform.up).normalized;  // para baixo do modelo
-                Vector3 eixo = Vector3.Cross(dir, cima);                     // o eixo da rotacao da dobra
+                Transform X1 = Achar("Ear." + lado + "1"), X2 = Achar("Ear." + lado + "2");
+                if (X1 == null || X2 == null || X1.parent == null) continue;
+                Transform corpo = X1.parent;
+                Vector3 dir = corpo.InverseTransformDirection(X2.position - X1.position).normalized;
+                Vector3 baixo = corpo.InverseTransformDirection(-transform.up).normalized;  // para baixo do modelo
+                Vector3 eixo = Vector3.Cross(dir, baixo);                    // o eixo da rotacao da dobra
                 if (eixo.sqrMagnitude < 1e-6f) continue;                     // orelha paralela ao para baixo: sem eixo
                 // The rest rotation is taken once here, so the droop is always measured from it
                 // and never builds up frame to frame.
-                ears.Add((L1, L1.localRotation, eixo.normalized));
+                ears.Add((X1, X1.localRotation, eixo.normalized));
             }
         }
 
