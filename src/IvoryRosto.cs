@@ -196,7 +196,7 @@ namespace IvoryModel
             {
                 // With speech at 0.8 and surprise at 0.5, the mouth shows 0.3.
                 float falaVis = Mathf.Max(0f, falando - surpresa);  // surpresa tapa a boca
-                foreach (var (r, pE, pD, falar, surp, som, fech) in rends)
+                foreach (var (r, pE, pD, falar, surp, sorrir, fech) in rends)
                 {
                     if (r == null) continue;
                     // Blend shape weights run 0–100, so each 0..1 value is scaled by 100.
@@ -204,7 +204,7 @@ namespace IvoryModel
                     Set(r, pD, fechar * 100f);
                     Set(r, falar, falaVis * 100f);
                     Set(r, surp, surpresa * 100f);
-                    Set(r, som, sorriso * 100f);
+                    Set(r, sorrir, sorriso * 100f);
                     Set(r, fech, fechados * 100f);
                 }
             }
